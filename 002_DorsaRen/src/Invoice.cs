@@ -1,0 +1,4 @@
+namespace DorsaRen
+{
+    public class Invoice { }
+}
