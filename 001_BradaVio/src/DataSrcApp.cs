@@ -14,6 +14,7 @@ using Xamarin.Forms;
 using System.Net;
 using Plugin.Connectivity;
 using Itenso.TimePeriod;
+using Entry = DorsaRen.Entry;
 
 namespace BradaVio
 {
@@ -450,6 +451,46 @@ namespace BradaVio
         }
 
         public override bool UpdateItems(List<Item> items)
+        {
+            return true;
+        }
+
+        public override List<User> GetUsers(bool bInact = false)
+        {
+            return LoadUser();
+        }
+
+        public override Task<bool> IsHostReachable()
+        {
+            return IsDestinationReachable();
+        }
+
+        public override List<Client> GetClients()
+        {
+            return new List<Client>();
+        }
+
+        public override List<ClientItem> GetClientItems()
+        {
+            return new List<ClientItem>();
+        }
+
+        public override List<Invoice> GetInvoices()
+        {
+            return new List<Invoice>();
+        }
+
+        public override bool UpdateUsers(List<User> users)
+        {
+            return true;
+        }
+
+        public override bool UpdateClientItems(List<ClientItem> clientitems)
+        {
+            return true;
+        }
+
+        public override bool UpdateInvoices(List<Invoice> invoices)
         {
             return true;
         }

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Entry = DorsaRen.Entry;
 
 namespace BradaVio.Screens
 {

@@ -1,4 +1,3 @@
-using BradaVio.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Crashes;
