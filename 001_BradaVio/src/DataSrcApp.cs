@@ -110,13 +110,13 @@ namespace BradaVio
                   
                     switch(entry.UpdateStatus) {
                         // Status 1 inserts a new row; status 2 or 3 updates the row in place,
-                        // except an EntryLog, which is always inserted as a new log row.
+                        // except an EntryLog, which replaces the entry's log row not yet synced.
                         case 1:
                             _db.Insert(entry);
                             break;
                         case 2:
                         case 3: if (entry is EntryLog)
-                                _db.Insert((EntryLog)entry);
+                                _db.InsertOrReplace((EntryLog)entry);
                             else
                                 _db.Update(entry);
                             break;
