@@ -13,7 +13,7 @@ class PhoneSession
     static string Db => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Pegasus.db3");
 
     readonly StringWriter output = new StringWriter();
-    public readonly Phone Phone;
+    readonly Phone Phone;
 
     PhoneSession()
     {

@@ -1,7 +1,6 @@
 // Stands in for the phone: starts BradaVio's App, fires each page's Appearing and Disappearing,
 // answers its alerts, and turns one command a line into touches and typing on its screens.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -19,7 +18,7 @@ namespace PhoneHost
         readonly TextWriter output;
         Page visible;
 
-        public BradaVio.App App { get; private set; }
+        BradaVio.App App { get; set; }
 
         public Phone(TextWriter output)
         {
@@ -59,7 +58,7 @@ namespace PhoneHost
         }
 
         /// <summary>The page on top: the last modal, else the main page, inside its navigation.</summary>
-        public Page Visible
+        Page Visible
         {
             get
             {
@@ -153,8 +152,7 @@ namespace PhoneHost
 
         static void Pick(Picker picker, string item)
         {
-            var items = picker.ItemsSource?.Cast<object>().ToList() ?? picker.Items.Cast<object>().ToList();
-            picker.SelectedItem = items.FirstOrDefault(i => i.ToString() == item) ?? throw new ArgumentException("no item " + item);
+            picker.SelectedItem = Items(picker).FirstOrDefault(i => i.ToString() == item) ?? throw new ArgumentException("no item " + item);
         }
 
         static void Select(ListView list, int row)
@@ -201,7 +199,7 @@ namespace PhoneHost
                     yield return view;
         }
 
-        public void Show()
+        void Show()
         {
             var page = Visible;
             if (page == null) { output.WriteLine("(no page)"); return; }
@@ -213,7 +211,7 @@ namespace PhoneHost
                 if (text == null) continue;
                 var name = names.TryGetValue(view, out var n) ? " " + n : "";
                 var off = view is VisualElement ve && !ve.IsEnabled || view is Cell c && !c.IsEnabled ? " (disabled)" : "";
-                output.WriteLine(view.GetType().Name + name + ": " + text.Replace("\r", "").Replace("\n", " / ") + off);
+                output.WriteLine(view.GetType().Name + name + ": " + OneLine(text) + off);
                 if (view is ListView list)
                     Rows(list);
             }
@@ -225,7 +223,7 @@ namespace PhoneHost
             SearchBar s => Quote(s.Text) + " (" + s.Placeholder + ")",
             Xamarin.Forms.Entry e => (e.IsPassword && !string.IsNullOrEmpty(e.Text) ? "\"***\"" : Quote(e.Text)) + " (" + e.Placeholder + ")",
             Editor e => Quote(e.Text),
-            Picker p => (p.Title ?? "") + " [" + string.Join(", ", (p.ItemsSource?.Cast<object>() ?? p.Items).Select(i => i.ToString())) + "] = " + (p.SelectedItem?.ToString() ?? "(none)"),
+            Picker p => (p.Title ?? "") + " [" + string.Join(", ", Items(p).Select(i => i.ToString())) + "] = " + (p.SelectedItem?.ToString() ?? "(none)"),
             Switch s => s.IsToggled ? "on" : "off",
             TimePicker t => t.Time.ToString("hh\\:mm"),
             DatePicker d => d.Date.ToString("yyyy-MM-dd"),
@@ -238,6 +236,11 @@ namespace PhoneHost
 
         static string Quote(string text) => "\"" + text + "\"";
 
+        static IEnumerable<object> Items(Picker picker) => picker.ItemsSource?.Cast<object>() ?? picker.Items;
+
+        /// <summary>A text's lines on one line, joined by " / ".</summary>
+        static string OneLine(string text) => text.Replace("\r", "").Replace("\n", " / ");
+
         void Rows(ListView list)
         {
             var row = 0;
@@ -245,7 +248,7 @@ namespace PhoneHost
             {
                 var cell = (Cell)list.ItemTemplate.CreateContent();
                 cell.BindingContext = item;
-                var labels = Views(cell).OfType<Label>().Select(l => (l.Text ?? "").Replace("\r", "").Replace("\n", " / ").Trim(' ', '/'));
+                var labels = Views(cell).OfType<Label>().Select(l => OneLine(l.Text ?? "").Trim(' ', '/'));
                 output.WriteLine("  [" + row++ + "] " + string.Join(" | ", labels));
             }
         }
