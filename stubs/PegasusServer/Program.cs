@@ -1,5 +1,7 @@
 // Stands in for the timesheet server: the JSON endpoint /Pegasus/pegasus.php that the app logs in
-// and syncs with. Its users and jobs come from data.json; it keeps the entries in memory.
+// and syncs with. Its users and jobs come from data.json. It keeps the sessions it has given out and
+// the entries in memory, and, when a third argument names a file, in that file too: written after
+// each login and sync, read again when it starts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,8 +16,10 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 var data = JsonConvert.DeserializeObject<Data>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-var sessions = new Dictionary<string, string>();
-var entries = new Dictionary<string, List<Entry>>();
+var stateFile = args.Length > 2 ? args[2] : null;
+var state = stateFile != null && File.Exists(stateFile) ? JsonConvert.DeserializeObject<State>(File.ReadAllText(stateFile)) : new State();
+var sessions = state.sessions;
+var entries = state.entries;
 var certificate = X509Certificate2.CreateFromPemFile(args[0], args[1]);
 
 var builder = WebApplication.CreateBuilder();
@@ -49,6 +53,7 @@ User Login(User asked)
         return new User { Id = "-1" };
     var st = Guid.NewGuid().ToString("N");
     sessions[st] = user.Id;
+    Keep();
     return new User { Id = user.Id, Name = user.Name, st = st };
 }
 
@@ -65,6 +70,7 @@ CompositeIn Sync(SyncPayload sync)
         if (log.UpdateStatus != 3)
             mine.Add(log);
     }
+    Keep();
     return new CompositeIn
     {
         ErrorCode = 0,
@@ -72,6 +78,18 @@ CompositeIn Sync(SyncPayload sync)
         notifications = new List<Notification>(),
         Entries = mine.Count > 0 ? mine : new List<Entry> { new Entry { ID = "-1" } }
     };
+}
+
+void Keep()
+{
+    if (stateFile != null)
+        File.WriteAllText(stateFile, JsonConvert.SerializeObject(state));
+}
+
+class State
+{
+    public Dictionary<string, string> sessions { get; set; } = new Dictionary<string, string>();
+    public Dictionary<string, List<Entry>> entries { get; set; } = new Dictionary<string, List<Entry>>();
 }
 
 class Data
