@@ -19,7 +19,7 @@ public class ModelTests
         var three = new User { Name = "Ann Marie Lee" };
         var one = new User { Name = "Cher" };
         Assert.Equal(("Ann", "Lee"), (two.FirstName, two.LastName));
-        Assert.Equal(("Ann", ""), (three.FirstName, three.LastName));
+        Assert.Equal(("Ann", "Lee"), (three.FirstName, three.LastName));
         Assert.Equal(("Cher", "Cher"), (one.FirstName, one.LastName));
         Assert.Equal(("", ""), (new User().FirstName, new User().LastName));
     }
@@ -42,6 +42,8 @@ public class ModelTests
         Assert.True(a.Equals((object)new Settings.ComboboxItem { Text = "One", Value = 1 }));
         Assert.True(a != new Settings.ComboboxItem { Text = "Two", Value = 1 });
         Assert.False(a.Equals("One"));
+        Assert.True(a != null && !(null == a));
+        Assert.True(new Settings.ComboboxItem { Text = "None" } == new Settings.ComboboxItem { Text = "None" });
     }
 
     [Fact]

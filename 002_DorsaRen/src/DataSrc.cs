@@ -16,16 +16,17 @@ namespace DorsaRen
         /// Upper and lower date bounds kept as text; the maximum sits at the 32-bit Unix time
         /// limit.
         /// </summary>
-        public const string max_date = "2037-01-19 05:14:07";
+        public const string max_date = "2038-01-19 03:14:07";
         public const string min_date = "1970-01-01 00:00:00";
         public const string serverhost = "pegasus-server.example";
         public const string Url = "https://pegasus-server.example/Pegasus/pegasus.php";
 
         /// <summary>
         /// Zero MySQL dates are converted to DateTime.MinValue instead of throwing during reads.
+        /// The account and its password come from PEGASUS_DB_USER and PEGASUS_DB_PASSWORD.
         /// </summary>
-        public const string strConnection =
-            "Server=localhost;Database=pegasus;Uid=root;Pwd=;Convert Zero Datetime=True";
+        public static readonly string strConnection =
+            "Server=localhost;Database=pegasus;Uid=" + Environment.GetEnvironmentVariable("PEGASUS_DB_USER") + ";Pwd=" + Environment.GetEnvironmentVariable("PEGASUS_DB_PASSWORD") + ";Convert Zero Datetime=True";
 
         /// <summary>
         /// userType must be a decimal index into Settings.UserTypes; a non-numeric string or an

@@ -18,24 +18,24 @@ namespace DorsaRen
             }
 
             /// <summary>
-            /// Returns the reference hash, so two items that compare equal can hash differently and
-            /// misbehave as dictionary or set keys.
+            /// Hashes the Value text and Text that Equals compares, so equal items hash alike.
             /// </summary>
             public override int GetHashCode()
             {
-                return base.GetHashCode();
+                return (Value?.ToString(), Text).GetHashCode();
             }
 
             public static bool operator==(ComboboxItem cbi1, ComboboxItem cbi2)
             {
-              // Throws if either side or its Value is null, including a plain null check such as
-              // item == null.
-              return ((cbi1.Value.ToString() == cbi2.Value.ToString()) && (cbi1.Text == cbi2.Text));
+              // A null item equals only null; a null Value compares as no text.
+              if (ReferenceEquals(cbi1, cbi2)) { return true; }
+              if (cbi1 is null || cbi2 is null) { return false; }
+              return ((cbi1.Value?.ToString() == cbi2.Value?.ToString()) && (cbi1.Text == cbi2.Text));
             }
 
             public static bool operator !=(ComboboxItem cbi1, ComboboxItem cbi2)
             {
-                return ((cbi1.Value.ToString() != cbi2.Value.ToString()) || (cbi1.Text != cbi2.Text));
+                return !(cbi1 == cbi2);
             }
 
             /// <summary>
@@ -44,14 +44,15 @@ namespace DorsaRen
             public bool Equals(ComboboxItem cbi2)
             {
                 if(ReferenceEquals(this, cbi2)) { return true; }
-                return ((this.Value.ToString() == cbi2.Value.ToString()) && (this.Text == cbi2.Text));
+                if (cbi2 is null) { return false; }
+                return ((this.Value?.ToString() == cbi2.Value?.ToString()) && (this.Text == cbi2.Text));
             }
 
             public override bool Equals(object obj)
             {
                 if (ReferenceEquals(this, obj)) { return true; }
                 if (!(obj is ComboboxItem)) { return false; }
-                return ((this.Value.ToString() == ((ComboboxItem)obj).Value.ToString()) && (this.Text == ((ComboboxItem)obj).Text));
+                return ((this.Value?.ToString() == ((ComboboxItem)obj).Value?.ToString()) && (this.Text == ((ComboboxItem)obj).Text));
             }
         }
 

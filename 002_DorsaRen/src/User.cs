@@ -29,12 +29,11 @@ namespace DorsaRen
             {
                 if (!string.IsNullOrEmpty(Name))
                 {
-                    var s = Name.Split(' ');
-                    // Only one- or two-word names give a last name; "Ann Marie Lee" gives an empty
-                    // string.
-                    if (s.Length == 2)
+                    var s = Name.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    // The last word; "Ann Marie Lee" gives "Lee".
+                    if (s.Length >= 2)
                     {
-                        return s[1];
+                        return s[s.Length - 1];
                     }
                     else if (s.Length == 1)
                     {
