@@ -32,13 +32,14 @@ public class DataRulesTests
     }
 
     [Fact]
-    public void ABatchThatIntersectsAStoredEntryIsRefusedWhole()
+    public void ABatchThatOverlapsAStoredEntryIsRefusedWholeAndOneThatTouchesItIsTaken()
     {
         var data = Empty();
         Assert.True(data.UpdateEntries(new List<Entry> { Make<Entry>("a", "Field", "Billable", 8, 12) }));
-        var batch = new List<Entry> { Make<Entry>("b", "Shop", "Normal Work", 14, 15), Make<Entry>("c", "Shop", "Normal Work", 12, 13) };
+        var batch = new List<Entry> { Make<Entry>("b", "Shop", "Normal Work", 14, 15), Make<Entry>("c", "Shop", "Normal Work", 11, 13) };
         Assert.False(data.UpdateEntries(batch));
         Assert.Equal(new[] { "a" }, Stored(data).Select(e => e.ID));
+        Assert.True(data.UpdateEntries(new List<Entry> { Make<Entry>("d", "Shop", "Normal Work", 12, 13) }));
     }
 
     [Fact]

@@ -85,8 +85,9 @@ namespace BradaVio
                     if (entries[j].ID == EntriesCache[i].ID)
                         continue;
                     old = new TimeRange(entries[j].StartTime, entries[j].EndTime);
-                    // A single intersection anywhere rejects the whole batch; nothing is written.
-                    if (cur.IntersectsWith(old))
+                    // A single overlap anywhere rejects the whole batch; nothing is written. Ranges
+                    // that only touch, one ending when the other starts, do not overlap.
+                    if (cur.OverlapsWith(old))
                         return true;
                 }
 
@@ -144,7 +145,7 @@ namespace BradaVio
                 if (await CrossConnectivity.Current.IsRemoteReachable(strHOST, 80, 5000)) {
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(strURL);
                     request.Method = "HEAD";
-                    await request.GetResponseAsync();
+                    (await request.GetResponseAsync()).Dispose();
                     return true;
                 }
                 return false;

@@ -14,10 +14,10 @@ namespace Itenso.TimePeriod
             this.end = start <= end ? end : start;
         }
 
-        // True when the two ranges share any moment, their ends included.
-        public bool IntersectsWith(TimeRange other)
+        // True when the two ranges share more than an end: touching ranges do not overlap.
+        public bool OverlapsWith(TimeRange other)
         {
-            return other.start <= end && other.end >= start;
+            return other.start < end && other.end > start;
         }
     }
 }
