@@ -16,7 +16,7 @@ namespace BradaVio {
             InitializeComponent();
             if (!Application.Current.Properties.ContainsKey("username")) {
                 // Without a stored username the login screen is pushed and dsa stays unassigned,
-                // so later handlers such as OnAppearing reach refreshList with dsa null.
+                // so refreshList, called when the page appears, loads nothing.
                 Navigation.PushModalAsync(new LogIn());
                 return;
             }
@@ -55,12 +55,14 @@ namespace BradaVio {
         }
 
         async private void refreshList(bool IsManual = false) {
+            if (dsa == null)
+                return;
             await dsa.SynchWithServer();
             DateTime dateFrom = this.dpFrom.Date.Date;
             DateTime dateTo = this.dpTo.Date.Date;
-            // Same-day ranges are rejected too (from equal to to fails >= 0), and the alert fires
-            // only after the server sync has already run.
-            if (dateFrom.CompareTo(dateTo) >= 0) {
+            // A range that ends before it starts is rejected; a single day is a valid range. The
+            // alert fires only after the server sync has already run.
+            if (dateFrom.CompareTo(dateTo) > 0) {
                 await DisplayAlert("Error", "Invalid Range", "Ok");
                 return;
             }
@@ -87,8 +89,8 @@ namespace BradaVio {
             else {
                 // Matches any entry whose parentjobname contains the search text,
                 // case-insensitively; days whose entries all have a null parentjobname never
-                // match.
-                var projects = days.FindAll(x => x.Entries.Any(ent => ent.parentjobname != null && ent.parentjobname.ToLower().Contains(e.NewTextValue.ToLower())));
+                // match. Before the first load there are no days to search.
+                var projects = days?.FindAll(x => x.Entries.Any(ent => ent.parentjobname != null && ent.parentjobname.ToLower().Contains(e.NewTextValue.ToLower())));
                 listView.ItemsSource = projects;
             }
 
