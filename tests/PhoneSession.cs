@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BradaVio;
+using BradaVio.MobileClasses;
 using DorsaRen;
 using PhoneHost;
 using SQLite;
@@ -51,6 +53,12 @@ class PhoneSession
 
     public static List<Entry> Stored(int daysAgo) =>
         new List<Entry>(new DataSrcApp().GetEntriesForDay(Today.AddDays(-daysAgo).ToString("yyyy-MM-dd"), "1"));
+
+    public static List<EntryLog> Logs()
+    {
+        using (var db = new SQLiteConnection(Db, true))
+            return db.Table<EntryLog>().ToList();
+    }
 
     /// <summary>Runs the commands and gives what the phone printed for them.</summary>
     public string Do(params string[] commands)

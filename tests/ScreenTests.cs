@@ -111,6 +111,45 @@ public class ScreenTests
     }
 
     [Fact]
+    public void TwoNewEntriesWhoseTimesShareTheirDigitsAreBothSaved()
+    {
+        var phone = PhoneSession.Start();
+        phone.Do("select listView 0");
+        foreach (var (from, to) in new[] { ("01:11", "02:22"), ("11:01", "22:02") })
+            Assert.Contains("alert: Confirmation: Saved", phone.Do("tap Add New Activity", "pick entrytype Maintenance", "pick MaintenanceType Normal Work",
+                "type editorDescription work", "time tpStartTime " + from, "time tpEndTime " + to, "tap Save"));
+    }
+
+    [Fact]
+    public void ARefusedEditLeavesTheEntryAsItWas()
+    {
+        var phone = PhoneSession.Start(true, PhoneSession.Entry("a", "Field", "Billable", "J-100", 1, 8, 9), PhoneSession.Entry("b", "Shop", "Normal Work", null, 1, 10, 11));
+        Assert.Contains("alert: Error: Possible overlapping", phone.Do("select listView 1", "select listView 0", "pick FieldType Unbillable", "time tpStopTime 10:30", "tap Save"));
+        phone.Do("pick FieldType Billable", "time tpStopTime 09:30", "tap Save");
+        Assert.Equal("J-100", PhoneSession.Stored(1).Single(e => e.ID == "a").parentjobname);
+    }
+
+    [Fact]
+    public void AFieldActivityKeepsItsSubsistenceWhenALeaveTypeTurnsUnbillable()
+    {
+        var screen = PhoneSession.Start().Do("select listView 0", "tap Add New Activity", "pick entrytype Field", "pick FieldType Sick", "pick FieldType Unbillable", "show");
+        Assert.Contains("Switch SubDay: off", screen.Split('\n'));
+    }
+
+    [Theory]
+    [InlineData("Field", "Billable")]
+    [InlineData("Pump Jack", "Billable")]
+    [InlineData("Shop", "Normal Work")]
+    [InlineData("Office", "Normal Work")]
+    [InlineData("Maintenance", "Normal Work")]
+    public void DeletingASyncedEntryMarksItForTheSync(string kind, string type)
+    {
+        var phone = PhoneSession.Start(true, PhoneSession.Entry("a", kind, type, "J-100", 1, 8, 9));
+        phone.Do("select listView 1", "select listView 0", "tap Delete");
+        Assert.Equal(2, PhoneSession.Logs().Single().SyncStatus);
+    }
+
+    [Fact]
     public void AnEntryOfALockedJobOpensReadOnly()
     {
         var phone = PhoneSession.Start(true, PhoneSession.Entry("a", "Field", "Billable", "J-300", 1, 8, 9));

@@ -7,8 +7,8 @@ namespace BradaVio
     {  //copy to object with same exact name
         /// <summary>
         /// Copies each public property of T that has a same-named property on the source's runtime
-        /// type, except the three names skipped below. An exception stops the copy partway and
-        /// returns target with only the earlier properties set.
+        /// type, except the three names skipped below. An exception stops the copy partway and is
+        /// passed on to the caller.
         /// </summary>
         public static T Map<T, TU>(this T target, TU source)
         {
@@ -30,7 +30,7 @@ namespace BradaVio
             catch (Exception eMap)
             {
                 Console.WriteLine(eMap.Message);
-                return target;
+                throw;
             }
         }
     }

@@ -128,7 +128,11 @@ namespace BradaVio.Screens
                 entryLog.SyncStatus = 3;
                 entryLog.ParentEntryId = entryLog.ID;
                 pEntry = Mapper.Map<Entry, EntryLog>(pEntry, entryLog);
-                dsa.UpdateEntries(new List<Entry>() { pEntry, entryLog });
+                if (!dsa.UpdateEntries(new List<Entry>() { pEntry, entryLog }))
+                {
+                    await DisplayAlert("Error", "The entry could not be deleted", "Ok");
+                    return;
+                }
                 await DisplayAlert("Confirmation", "Entry Deleted", "Ok");
                 await this.Navigation.PopAsync();
             }
@@ -139,6 +143,7 @@ namespace BradaVio.Screens
                  { "Screen", this.GetType().FullName }, { "Method", ex.StackTrace }, { "Error", ex.Message }
                 };
                 Crashes.TrackError(ex, properties);
+                await DisplayAlert("", ex.Message, "Ok");
             }
 
         }
@@ -249,7 +254,7 @@ namespace BradaVio.Screens
                     case 0:
                         log = new EntryLog()
                         {
-                            ID = string.Format("{0}-Coil Build-{1}-{2}{3}{4}{5}{6}{7}{8}{9}",
+                            ID = string.Format("{0}-Coil Build-{1}-{2}{3:00}{4:00}{5:00}{6}{7:00}{8:00}{9:00}",
                             Application.Current.Properties["userid"].ToString(), CoilType.SelectedItem.ToString(),
                             dpStartDate.Date.ToString("yyyyMMdd"), tpStartTime.Time.Hours, tpStartTime.Time.Minutes, tpStartTime.Time.Seconds,
                             dpStopDate.Date.ToString("yyyyMMdd"),tpStopTime.Time.Hours, tpStopTime.Time.Minutes, tpStopTime.Time.Seconds),
@@ -303,12 +308,13 @@ namespace BradaVio.Screens
                             SyncStatus = pEntry.SyncStatus != 1 ? 2 : pEntry.SyncStatus,
                         };
                         log.ParentEntryId = log.ID;
-                        pEntry = Mapper.Map(pEntry, log);
-                        if (dsa.UpdateEntries(new List<Entry>() { pEntry, log }) == false)
+                        // A fresh copy is stored, so a refused edit leaves pEntry as it was.
+                        if (dsa.UpdateEntries(new List<Entry>() { Mapper.Map(new Entry(), log), log }) == false)
                         {
                             await DisplayAlert("Error", "Possible overlapping with previous entries, please adjust the start and end times", "Ok");
                             return;
                         }
+                        pEntry = Mapper.Map(pEntry, log);
                         break;
                 }
                 // The day's list is replaced with a new collection sorted by start time, so the

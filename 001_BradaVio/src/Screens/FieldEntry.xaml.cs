@@ -102,9 +102,16 @@ namespace BradaVio.Screens
 
                     case "Unbillable":
                         pJobNumber.IsVisible = false;
+                        SubDay.IsEnabled = SubNight.IsEnabled = BonusESPLayout.IsEnabled = true;
                         slLunchBreak.IsVisible = true;
                         swLunchBreak.IsToggled = pEntry != null ? pEntry.LunchBreak : false;
                         mainSection.Remove(entryCustomerWell);
+                        // A leave type may have removed the subsistence cell: it goes back after
+                        // the description, the customer/well cell being out.
+                        if (!mainSection.Contains(Subs))
+                        {
+                            mainSection.Insert(5, Subs);
+                        }
                         break;
 
                     default:
@@ -284,11 +291,11 @@ namespace BradaVio.Screens
 
                             // The ID is built from user, activity type, start date and time, and
                             // stop date and time, so two entries with the same user, type and
-                            // times get the same ID. Hours, minutes and seconds are not
-                            // zero-padded: 08:05:00 writes "850", the same digits as 08:50:00.
+                            // times get the same ID. Hours, minutes and seconds take two digits
+                            // each: 08:05:00 writes "080500".
                             entryLog = new EntryLog //create New Entry from User's Input
                             {
-                                ID = string.Format("{0}-Field-{1}-{2}{3}{4}{5}{6}{7}{8}{9}",
+                                ID = string.Format("{0}-Field-{1}-{2}{3:00}{4:00}{5:00}{6}{7:00}{8:00}{9:00}",
                                 Application.Current.Properties["userid"].ToString(),
                                 seletedString,
                                 dpStartDate.Date.ToString("yyyyMMdd"),
@@ -363,15 +370,16 @@ namespace BradaVio.Screens
                                 SyncStatus = pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus
                             };
                             dayLogEntry.ParentEntryId = dayLogEntry.ID;//Till now MainEntry's ParentEntryId is equal to the Id of its own (ID not changed)
-                            pEntry = Mapper.Map<Entry, BradaVio.MobileClasses.EntryLog>(pEntry, dayLogEntry);
                             var entrys = new List<Entry>();
-                            entrys.Add(pEntry);
+                            // A fresh copy is stored, so a refused edit leaves pEntry as it was.
+                            entrys.Add(Mapper.Map(new Entry(), dayLogEntry));
                             entrys.Add(dayLogEntry);
                             if (!dsa.UpdateEntries(entrys))
                             {
                                 await DisplayAlert("Error", "Possible overlapping with previous entries, please adjust the start and end times", "Ok");
                                 return;
                             }
+                            pEntry = Mapper.Map<Entry, BradaVio.MobileClasses.EntryLog>(pEntry, dayLogEntry);
                             break;
                     }
                     // The collection is replaced with a new one sorted by StartTime rather than
@@ -448,7 +456,8 @@ namespace BradaVio.Screens
             try
             {
                 // Deleting is a soft delete: the record is rewritten with deleted set and
-                // UpdateStatus 3, so it can still be synced as a removal.
+                // UpdateStatus 3, so it can still be synced as a removal; like an edit, a synced
+                // entry (SyncStatus 0) is marked 2.
                 if (await DisplayAlert("Delete?", "Are you sure you want to delete this task?", "Yes", "No"))
                 {
                     string seletedString = FieldType.SelectedItem.ToString();
@@ -472,16 +481,19 @@ namespace BradaVio.Screens
                         ESPLayoutBonus = BonusESPLayout.IsToggled,
                         UpdateStatus = 3,//For server syncing
                         deleted = true,
-                        SyncStatus = pEntry.SyncStatus
+                        SyncStatus = pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus
                     };
                     dayLogEntry.ParentEntryId = dayLogEntry.ID;
                     pEntry = Mapper.Map<Entry, BradaVio.MobileClasses.EntryLog>(pEntry, dayLogEntry);
                     var entries = new List<Entry>();
                     entries.Add(pEntry);
                     entries.Add(dayLogEntry);
-                    // The result is ignored here, so "Entry Deleted" is shown even when the store
-                    // rejects the update.
-                    dsa.UpdateEntries(entries);
+                    // A refused update keeps the page open.
+                    if (!dsa.UpdateEntries(entries))
+                    {
+                        await DisplayAlert("Error", "The entry could not be deleted", "Ok");
+                        return;
+                    }
                     await DisplayAlert("Confirmation", "Entry Deleted", "Ok");
                     await Navigation.PopAsync();
                 }
@@ -496,6 +508,7 @@ namespace BradaVio.Screens
                         { "Error", ex.Message }
                 };
                 Crashes.TrackError(ex, properties);
+                await DisplayAlert("", ex.Message, "Ok");
             }
         }
     }

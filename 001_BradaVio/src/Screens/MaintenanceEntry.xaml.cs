@@ -133,7 +133,7 @@ namespace BradaVio.Screens
                     case 0:
                         updateLog = new EntryLog
                         {
-                            ID = $"{Xamarin.Forms.Application.Current.Properties["userid"].ToString()}-Maintenance-{dpStartDate.Date.ToString("yyyyMMdd")}{tpStartTime.Time.Hours}{tpStartTime.Time.Minutes}{tpStartTime.Time.Seconds}{dpEndDate.Date.ToString("yyyyMMdd")}{tpEndTime.Time.Hours}{tpEndTime.Time.Minutes}{tpEndTime.Time.Seconds}",
+                            ID = $"{Xamarin.Forms.Application.Current.Properties["userid"].ToString()}-Maintenance-{dpStartDate.Date.ToString("yyyyMMdd")}{tpStartTime.Time.Hours:00}{tpStartTime.Time.Minutes:00}{tpStartTime.Time.Seconds:00}{dpEndDate.Date.ToString("yyyyMMdd")}{tpEndTime.Time.Hours:00}{tpEndTime.Time.Minutes:00}{tpEndTime.Time.Seconds:00}",
                             mainType = "Maintenance",
                             subType = MaintenanceType.SelectedItem.ToString(),
                             Date = dpStartDate.Date,
@@ -188,12 +188,13 @@ namespace BradaVio.Screens
                         };
                         updateLog.ParentEntryId = updateLog.ID;
 
-                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, updateLog);
-                        if (!dsa.UpdateEntries(new List<Entry> { pEntry, updateLog }))
+                        // A fresh copy is stored, so a refused edit leaves pEntry as it was.
+                        if (!dsa.UpdateEntries(new List<Entry> { Mapper.Map(new Entry(), updateLog), updateLog }))
                         {
                             await DisplayAlert("Error", "Possible overlapping with previous entries, please adjust the start and end times", "Ok");
                             return;
                         }
+                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, updateLog);
                         break;
 
                     default:
@@ -268,14 +269,17 @@ namespace BradaVio.Screens
                         LunchBreak = swLunchBreak.IsToggled,
                         UpdateStatus = 3,
                         deleted = true,
-                        SyncStatus = pEntry.SyncStatus
+                        SyncStatus = pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus
                     };
                     updateLog.ParentEntryId = updateLog.ID;
 
                     pEntry = Mapper.Map<Entry, EntryLog>(pEntry, updateLog);
-                    // The result is not checked here, so the confirmation appears whatever
-                    // UpdateEntries returns.
-                    dsa.UpdateEntries(new List<Entry> { pEntry, updateLog });
+                    // A refused update keeps the page open.
+                    if (!dsa.UpdateEntries(new List<Entry> { pEntry, updateLog }))
+                    {
+                        await DisplayAlert("Error", "The entry could not be deleted", "Ok");
+                        return;
+                    }
 
                     await DisplayAlert("Confirmation", "Entry Deleted", "Ok");
                     await Navigation.PopAsync();
@@ -285,6 +289,7 @@ namespace BradaVio.Screens
             {
                 var attributes = new Dictionary<string, string> { { "Screen", GetType().FullName }, { "Method", ex.StackTrace }, { "Error", ex.Message } };
                 Crashes.TrackError(ex, attributes);
+                await DisplayAlert("", ex.Message, "Ok");
             }
         }
 

@@ -128,11 +128,10 @@ namespace BradaVio.Screens
                     case 0:
                         #region Record the new log entry
                         // The ID is built from user id, start date and time, end date and time,
-                        // with hours, minutes and seconds unpadded. For example 8:05:00 gives
-                        // "850", so two different times can yield the same ID text.
+                        // with hours, minutes and seconds two digits each: 08:05:00 gives "080500".
                         log = new EntryLog()
                         {
-                            ID = string.Format("{0}-Office-{1}{2}{3}{4}{5}{6}{7}{8}", Xamarin.Forms.Application.Current.Properties["userid"].ToString(), dpStartDate.Date.ToString("yyyyMMdd"), tpStartTime.Time.Hours, tpStartTime.Time.Minutes, tpStartTime.Time.Seconds, dpEndDate.Date.ToString("yyyyMMdd"), tpEndTime.Time.Hours, tpEndTime.Time.Minutes, tpEndTime.Time.Seconds),
+                            ID = string.Format("{0}-Office-{1}{2:00}{3:00}{4:00}{5}{6:00}{7:00}{8:00}", Xamarin.Forms.Application.Current.Properties["userid"].ToString(), dpStartDate.Date.ToString("yyyyMMdd"), tpStartTime.Time.Hours, tpStartTime.Time.Minutes, tpStartTime.Time.Seconds, dpEndDate.Date.ToString("yyyyMMdd"), tpEndTime.Time.Hours, tpEndTime.Time.Minutes, tpEndTime.Time.Seconds),
                             mainType = "Office",
                             subType = OfficeType.SelectedItem.ToString(),
                             Date = dpStartDate.Date,
@@ -189,12 +188,13 @@ namespace BradaVio.Screens
                         };
                         log.ParentEntryId = log.ID;
 
-                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, log);
-                        if (!dsa.UpdateEntries(new List<DorsaRen.Entry> { pEntry, log }))
+                        // A fresh copy is stored, so a refused edit leaves pEntry as it was.
+                        if (!dsa.UpdateEntries(new List<DorsaRen.Entry> { Mapper.Map(new Entry(), log), log }))
                         {
                             await DisplayAlert("Error", "Possible overlapping with previous entries, please adjust the start and end times", "Ok");
                             return;
                         }
+                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, log);
                         #endregion
                         break;
                 }
@@ -268,14 +268,17 @@ namespace BradaVio.Screens
                     LunchBreak = swLunchBreak.IsToggled,
                     UpdateStatus = 3,
                     deleted = true,
-                    SyncStatus = pEntry.SyncStatus
+                    SyncStatus = pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus
                 };
                 log.ParentEntryId = log.ID;
                 pEntry = Mapper.Map<Entry, EntryLog>(pEntry, log);
 
-                // The return value is not checked here, so the confirmation is shown whatever the
-                // store reports.
-                dsa.UpdateEntries(new List<DorsaRen.Entry> { pEntry, log });
+                // A refused update keeps the page open.
+                if (!dsa.UpdateEntries(new List<DorsaRen.Entry> { pEntry, log }))
+                {
+                    await DisplayAlert("Error", "The entry could not be deleted", "Ok");
+                    return;
+                }
 
                 await DisplayAlert("Confirmation", "Entry Deleted", "Ok");
                 await Navigation.PopAsync();
@@ -288,6 +291,7 @@ namespace BradaVio.Screens
                 {"Error", ex.Message},
                 };
                 Crashes.TrackError(ex, data);
+                await DisplayAlert("", ex.Message, "Ok");
             }
         }
 

@@ -88,11 +88,18 @@ namespace BradaVio.Screens
 
                     case "Unbillable":
                         pJobNumber.IsVisible = false;
+                        SubNight.IsEnabled = SubDay.IsEnabled = BonusESPLayout.IsEnabled = true;
                         slLunchBreak.IsVisible = true;
                         // On edit, the stored lunch break is restored; on a new entry it starts
                         // off.
                         swLunchBreak.IsToggled = pEntry != null ? pEntry.LunchBreak : false;
                         mainSection.Remove(entryCustomerWell);
+                        // A leave type may have removed the sub-type cell: it goes back after the
+                        // description, the customer/well cell being out.
+                        if (!mainSection.Contains(Subs))
+                        {
+                            mainSection.Insert(5, Subs);
+                        }
                         break;
 
                     default:
@@ -280,11 +287,11 @@ namespace BradaVio.Screens
                 {
                     case 0:
                         // The new ID joins user, type, start date and time, and stop date and
-                        // time. Hours, minutes and seconds are written without padding, so 1:15:0
-                        // and 11:5:0 both give "1150".
+                        // time. Hours, minutes and seconds take two digits each, so 1:15:0 gives
+                        // "011500" and 11:5:0 gives "110500".
                         NewEntry = new EntryLog
                         {
-                            ID = string.Format("{0}-Pump Jack-{1}-{2}{3}{4}{5}{6}{7}{8}{9}", Application.Current.Properties["userid"].ToString(), fieldType, dpStartDate.Date.ToString("yyyyMMdd"), tpStartTime.Time.Hours,
+                            ID = string.Format("{0}-Pump Jack-{1}-{2}{3:00}{4:00}{5:00}{6}{7:00}{8:00}{9:00}", Application.Current.Properties["userid"].ToString(), fieldType, dpStartDate.Date.ToString("yyyyMMdd"), tpStartTime.Time.Hours,
                             tpStartTime.Time.Minutes, tpStartTime.Time.Seconds, dpStopDate.Date.ToString("yyyyMMdd"), tpStopTime.Time.Hours, tpStopTime.Time.Minutes, tpStopTime.Time.Seconds),
                             mainType = "Pump Jack",
                             subType = fieldType,
@@ -343,12 +350,13 @@ namespace BradaVio.Screens
                             SyncStatus = (pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus)
                         };
                         NewEntry.ParentEntryId = NewEntry.ID;
-                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, NewEntry);
-                        if (!dsa.UpdateEntries(new List<Entry> { pEntry, NewEntry }))
+                        // A fresh copy is stored, so a refused edit leaves pEntry as it was.
+                        if (!dsa.UpdateEntries(new List<Entry> { Mapper.Map(new Entry(), NewEntry), NewEntry }))
                         {
                             await DisplayAlert("Error", "Possible overlapping with previous entries, please adjust the start and end times", "Ok");
                             return;
                         }
+                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, NewEntry);
                         break;
                 }
                 // The day's entries are rebuilt as a new collection sorted by start time, so
@@ -424,7 +432,7 @@ namespace BradaVio.Screens
             try
             {
                 // Deleting is a soft delete: a log record with deleted set and UpdateStatus 3 is
-                // written, and the sync status is left as it was.
+                // written; like an edit, a synced entry (SyncStatus 0) is marked 2.
                 if (!await DisplayAlert("Delete?", "Are you sure you want to delete this task?", "Yes", "No"))
                 {
                     return;
@@ -451,13 +459,16 @@ namespace BradaVio.Screens
                     ESPLayoutBonus = BonusESPLayout.IsToggled,
                     UpdateStatus = 3,
                     deleted = true,
-                    SyncStatus = pEntry.SyncStatus
+                    SyncStatus = pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus
                 };
                 NewEntry.ParentEntryId = NewEntry.ID;
                 pEntry = Mapper.Map<Entry, EntryLog>(pEntry, NewEntry);
-                // The result of the update is not checked, so the confirmation is shown even when
-                // the store rejects the change.
-                dsa.UpdateEntries(new List<Entry> { pEntry, NewEntry });
+                // A refused update keeps the page open.
+                if (!dsa.UpdateEntries(new List<Entry> { pEntry, NewEntry }))
+                {
+                    await DisplayAlert("Error", "The entry could not be deleted", "Ok");
+                    return;
+                }
                 await DisplayAlert("Confirmation", "Entry Deleted", "Ok");
                 await Navigation.PopAsync();
             }
@@ -470,6 +481,7 @@ namespace BradaVio.Screens
                     { "Error", ex.Message}
                 };
                 Crashes.TrackError(ex, properties);
+                await DisplayAlert("", ex.Message, "Ok");
             }
         }
     }

@@ -132,7 +132,7 @@ namespace BradaVio.Screens
                     case 0: //New Shop Entry
                         obj = new EntryLog()
                         {
-                            ID = string.Format("{0}-Shop-{1}{2}{3}{4}{5}{6}{7}{8}", Application.Current.Properties["userid"].ToString(),
+                            ID = string.Format("{0}-Shop-{1}{2:00}{3:00}{4:00}{5}{6:00}{7:00}{8:00}", Application.Current.Properties["userid"].ToString(),
                                 dpStartDate.Date.ToString("yyyyMMdd"), tpStartTime.Time.Hours, tpStartTime.Time.Minutes, tpStartTime.Time.Seconds,
                                 dpEndDate.Date.ToString("yyyyMMdd"), tpEndTime.Time.Hours, tpEndTime.Time.Minutes, tpEndTime.Time.Seconds),
 
@@ -188,12 +188,13 @@ namespace BradaVio.Screens
                             SyncStatus = (pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus)
                         };
                         editObj.ParentEntryId = editObj.ID;
-                        pEntry = Mapper.Map<DorsaRen.Entry, EntryLog>(pEntry, editObj);
-                        if (!dsa.UpdateEntries(new List<DorsaRen.Entry>() { pEntry, editObj }))
+                        // A fresh copy is stored, so a refused edit leaves pEntry as it was.
+                        if (!dsa.UpdateEntries(new List<DorsaRen.Entry>() { Mapper.Map(new DorsaRen.Entry(), editObj), editObj }))
                         {
                             await DisplayAlert("Error", "Possible overlapping with previous entries, please adjust the start and end times", "Ok");
                             return;
                         }
+                        pEntry = Mapper.Map<DorsaRen.Entry, EntryLog>(pEntry, editObj);
                         break;
                     default:
                         break;
@@ -251,8 +252,8 @@ namespace BradaVio.Screens
 
         /// <summary>
         /// Deletion sends a record with UpdateStatus 3 and deleted = true rather than removing it,
-        /// so the server can learn of it. The entry also stays in _day.Entries here. The result of
-        /// UpdateEntries is ignored, so "Entry Deleted" is shown either way.
+        /// so the server can learn of it; like an edit, a synced entry (SyncStatus 0) is marked 2.
+        /// The entry also stays in _day.Entries here. A refused update keeps the page open.
         /// </summary>
         async private void BtnShopDelete_Clicked(object sender, EventArgs e)
         {
@@ -276,10 +277,14 @@ namespace BradaVio.Screens
                     LunchBreak = swLunchBreak.IsToggled,
                     UpdateStatus = 3,
                     deleted = true,
-                    SyncStatus = (pEntry.SyncStatus)
+                    SyncStatus = (pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus)
                 }; editObj.ParentEntryId = editObj.ID;
                 pEntry = Mapper.Map<DorsaRen.Entry, EntryLog>(pEntry, editObj);
-                dsa.UpdateEntries(new List<DorsaRen.Entry>() { pEntry, editObj });
+                if (!dsa.UpdateEntries(new List<DorsaRen.Entry>() { pEntry, editObj }))
+                {
+                    await DisplayAlert("Error", "The entry could not be deleted", "Ok");
+                    return;
+                }
                 await DisplayAlert("Confirmation", "Entry Deleted", "Ok");
                 await Navigation.PopAsync();
             }
@@ -291,6 +296,7 @@ namespace BradaVio.Screens
                             { "Error", ex.Message }
                             };
                 Crashes.TrackError(ex, prop);
+                await DisplayAlert("", ex.Message, "Ok");
             }
         }
         void ShopType_SelectedIndexChanged(object sender, EventArgs e)
