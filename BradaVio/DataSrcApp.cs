@@ -117,7 +117,7 @@ namespace BradaVio
                             break;
                         case 2:
                         case 3: if (entry is EntryLog)
-                                _db.InsertOrReplace((EntryLog)entry);
+                                _db.InsertOrReplace(entry);
                             else
                                 _db.Update(entry);
                             break;
@@ -359,8 +359,6 @@ namespace BradaVio
 
                 if (!await IsDestinationReachable())
                     return false;
-                
-                AppSettings appset = (AppSettings)Xamarin.Forms.Application.Current.Properties["AppSettings"];
 
                 // Send entry updates to server and overwrite local records after synch.
                 DateTime start = DateTime.MinValue;

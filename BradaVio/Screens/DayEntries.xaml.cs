@@ -100,7 +100,7 @@ namespace BradaVio.Screens {
 
         async void ShowModalPage() {
             try {
-                DayEntries DE = (DayEntries)this;
+                DayEntries DE = this;
                 // The picker is given this page, and its choice is read back from addnewselection
                 // when it closes.
                 addnewselection = -1;
