@@ -71,8 +71,8 @@ namespace BradaVio
             List<Entry> EntriesCache = this._db.Query<Entry>("SELECT * FROM [Entry] where [deleted]=?", false);
             for (int i = 0; i < EntriesCache.Count; i++)
             {
-                TimeRange cur, old;
-                cur = new TimeRange(EntriesCache[i].StartTime, EntriesCache[i].EndTime);
+                TimeRange stored, candidate;
+                stored = new TimeRange(EntriesCache[i].StartTime, EntriesCache[i].EndTime);
                 for (int j = 0; j < entries.Count; j++) {
                     // Entries with status 3 are skipped as candidates, so a batch of only status-3
                     // rows can never overlap; UpdateEntries relies on that by not calling this
@@ -84,10 +84,10 @@ namespace BradaVio
                     // entry in place does not count as overlapping itself.
                     if (entries[j].ID == EntriesCache[i].ID)
                         continue;
-                    old = new TimeRange(entries[j].StartTime, entries[j].EndTime);
+                    candidate = new TimeRange(entries[j].StartTime, entries[j].EndTime);
                     // A single overlap anywhere rejects the whole batch; nothing is written. Ranges
                     // that only touch, one ending when the other starts, do not overlap.
-                    if (cur.OverlapsWith(old))
+                    if (stored.OverlapsWith(candidate))
                         return true;
                 }
 

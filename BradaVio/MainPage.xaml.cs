@@ -90,8 +90,8 @@ namespace BradaVio {
                 // Matches any entry whose parentjobname contains the search text,
                 // case-insensitively; days whose entries all have a null parentjobname never
                 // match. Before the first load there are no days to search.
-                var projects = days?.FindAll(x => x.Entries.Any(ent => ent.parentjobname != null && ent.parentjobname.ToLower().Contains(e.NewTextValue.ToLower())));
-                listView.ItemsSource = projects;
+                var matchingDays = days?.FindAll(x => x.Entries.Any(ent => ent.parentjobname != null && ent.parentjobname.ToLower().Contains(e.NewTextValue.ToLower())));
+                listView.ItemsSource = matchingDays;
             }
 
         }

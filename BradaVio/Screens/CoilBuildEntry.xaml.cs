@@ -26,7 +26,7 @@ namespace BradaVio.Screens
             InitializeComponent();
             dsa = (DataSrcApp)Application.Current.Properties["DataSource"];
         }
-        public CoilBuildEntry(ref Day day, int Mode, Entry tragetEntry = null) : this()
+        public CoilBuildEntry(ref Day day, int Mode, Entry targetEntry = null) : this()
         {
             try
             {
@@ -38,7 +38,7 @@ namespace BradaVio.Screens
                 eMode = Mode;
                 Title = eMode == 0 ? "New Coil Activity" : "Editing Existing Task";
                 pJobNumber.ItemsSource = jobs.Select(x => x.Name).ToList();
-                pEntry = tragetEntry;
+                pEntry = targetEntry;
                 // In edit mode a target entry is required; without one, the exception is logged
                 // and the page is left half filled.
                 if (1 == eMode)
@@ -151,8 +151,8 @@ namespace BradaVio.Screens
         {
             try
             {
-                var Item = CoilType.SelectedItem.ToString();
-                if (Item == "Sick" || Item == "Vacation" || Item == "STAT" || Item=="Unbillable")
+                var subType = CoilType.SelectedItem.ToString();
+                if (subType == "Sick" || subType == "Vacation" || subType == "STAT" || subType=="Unbillable")
                 {
                     pJobNumber.IsVisible = false;
                     // The customer/well cell is taken out of the table for activities without a
@@ -344,12 +344,12 @@ namespace BradaVio.Screens
                 // The alerts are not awaited; false is returned at once and the save stops while
                 // the alert is shown.
                 if (-1 == CoilType.SelectedIndex) { DisplayAlert("Error", "Please select a valid coil type", "OK"); return false; }
-                var Activity = CoilType.SelectedItem.ToString();
+                var subType = CoilType.SelectedItem.ToString();
                 // Leave types skip the description check, so they can be saved with no
                 // description.
-                if (Activity == "Sick" || Activity == "Vacation" || Activity == "STAT") return true;
+                if (subType == "Sick" || subType == "Vacation" || subType == "STAT") return true;
                 // Unbillable needs no job but still needs a description.
-                if (-1 == pJobNumber.SelectedIndex && Activity != "Unbillable") { DisplayAlert("Error", "Please select a valid Job Number", "OK"); return false; }
+                if (-1 == pJobNumber.SelectedIndex && subType != "Unbillable") { DisplayAlert("Error", "Please select a valid Job Number", "OK"); return false; }
                 if (string.IsNullOrEmpty(editorDescription.Text)) { DisplayAlert("Error", "Please enter valid description", "OK"); return false; }
                 return true;
             }

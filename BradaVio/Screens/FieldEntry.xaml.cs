@@ -25,7 +25,7 @@ namespace BradaVio.Screens
             dsa = (DataSrcApp)Application.Current.Properties["DataSource"];
         }
 
-        public FieldEntry(ref Day day, Int32 Mode, Entry tragetEntry = null)
+        public FieldEntry(ref Day day, Int32 Mode, Entry targetEntry = null)
             : this()
         {
             try
@@ -43,7 +43,7 @@ namespace BradaVio.Screens
 
                 pJobNumber.ItemsSource = jobs.Select(x => x.Name).ToList();
 
-                pEntry = tragetEntry;
+                pEntry = targetEntry;
                 // Edit mode requires a non-null target entry; without one, reading pEntry here
                 // throws and the error is only logged.
                 if (eMode == 1)
@@ -85,8 +85,8 @@ namespace BradaVio.Screens
         {
             try
             {
-                string seletedString = FieldType.SelectedItem.ToString();
-                switch (seletedString)
+                string selectedString = FieldType.SelectedItem.ToString();
+                switch (selectedString)
                 {
                     case "Sick":
                     case "Vacation":
@@ -284,7 +284,7 @@ namespace BradaVio.Screens
                 if (VerifyFieldsValidity())
                 {
                     EntryLog entryLog;
-                    string seletedString = FieldType.SelectedItem.ToString();
+                    string selectedString = FieldType.SelectedItem.ToString();
                     switch (eMode)
                     {
                         case 0://Creating New Entry
@@ -297,7 +297,7 @@ namespace BradaVio.Screens
                             {
                                 ID = string.Format("{0}-Field-{1}-{2}{3:00}{4:00}{5:00}{6}{7:00}{8:00}{9:00}",
                                 Application.Current.Properties["userid"].ToString(),
-                                seletedString,
+                                selectedString,
                                 dpStartDate.Date.ToString("yyyyMMdd"),
                                 tpStartTime.Time.Hours,
                                 tpStartTime.Time.Minutes,
@@ -307,9 +307,9 @@ namespace BradaVio.Screens
                                 tpStopTime.Time.Minutes,
                                 tpStopTime.Time.Seconds),
                                 mainType = "Field",
-                                subType = seletedString,
-                                parentjobname = seletedString == "Sick" || seletedString == "Vacation" || seletedString == "STAT" || seletedString == "Unbillable" ? "" : pJobNumber.SelectedItem.ToString(),
-                                parentjobid = seletedString == "Sick" || seletedString == "Vacation" || seletedString == "STAT" || seletedString == "Unbillable" ? "-1" : jobs.Find(x => x.Name == pJobNumber.SelectedItem.ToString()).Id,
+                                subType = selectedString,
+                                parentjobname = selectedString == "Sick" || selectedString == "Vacation" || selectedString == "STAT" || selectedString == "Unbillable" ? "" : pJobNumber.SelectedItem.ToString(),
+                                parentjobid = selectedString == "Sick" || selectedString == "Vacation" || selectedString == "STAT" || selectedString == "Unbillable" ? "-1" : jobs.Find(x => x.Name == pJobNumber.SelectedItem.ToString()).Id,
                                 Date = dpStartDate.Date,
                                 StartTime = new DateTime(dpStartDate.Date.Year, dpStartDate.Date.Month, dpStartDate.Date.Day, tpStartTime.Time.Hours, tpStartTime.Time.Minutes, tpStartTime.Time.Seconds),
                                 EndTime = new DateTime(dpStopDate.Date.Year, dpStopDate.Date.Month, dpStopDate.Date.Day, tpStopTime.Time.Hours, tpStopTime.Time.Minutes, tpStopTime.Time.Seconds),
@@ -352,9 +352,9 @@ namespace BradaVio.Screens
                             {
                                 ID = this.pEntry.ID, //Not going to change it
                                 mainType = pEntry.mainType,
-                                subType = seletedString,
-                                parentjobname = seletedString == "Sick" || seletedString == "Vacation" || seletedString == "STAT" || seletedString == "Unbillable" ? "" : pEntry.parentjobname,
-                                parentjobid = seletedString == "Sick" || seletedString == "Vacation" || seletedString == "STAT" || seletedString == "Unbillable" ? "-1" : pEntry.parentjobid,
+                                subType = selectedString,
+                                parentjobname = selectedString == "Sick" || selectedString == "Vacation" || selectedString == "STAT" || selectedString == "Unbillable" ? "" : pEntry.parentjobname,
+                                parentjobid = selectedString == "Sick" || selectedString == "Vacation" || selectedString == "STAT" || selectedString == "Unbillable" ? "-1" : pEntry.parentjobid,
                                 Date = dpStartDate.Date,
                                 userid = (string)Xamarin.Forms.Application.Current.Properties["userid"],
                                 StartTime = new DateTime(dpStartDate.Date.Year, dpStartDate.Date.Month, dpStartDate.Date.Day, tpStartTime.Time.Hours, tpStartTime.Time.Minutes, tpStartTime.Time.Seconds),
@@ -413,7 +413,7 @@ namespace BradaVio.Screens
             {
                 // This check runs before validation; leave types skip the job and description
                 // checks completely.
-                string seletedString = FieldType.SelectedItem?.ToString();
+                string selectedString = FieldType.SelectedItem?.ToString();
                 if (FieldType.SelectedIndex == -1)
                 {
                     // The alerts are not awaited, so the method returns straight away while the
@@ -421,11 +421,11 @@ namespace BradaVio.Screens
                     DisplayAlert("Error", "Please select a valid task type", "OK");
                     return false;
                 }
-                else if (seletedString == "Sick" || seletedString == "Vacation" || seletedString == "STAT")
+                else if (selectedString == "Sick" || selectedString == "Vacation" || selectedString == "STAT")
                 {
                     return true;
                 }
-                else if (pJobNumber.SelectedIndex == -1 && seletedString != "Unbillable")
+                else if (pJobNumber.SelectedIndex == -1 && selectedString != "Unbillable")
                 {
                     DisplayAlert("Error", "Please select a valid Job Number", "OK");
                     return false;
@@ -460,14 +460,14 @@ namespace BradaVio.Screens
                 // entry (SyncStatus 0) is marked 2.
                 if (await DisplayAlert("Delete?", "Are you sure you want to delete this task?", "Yes", "No"))
                 {
-                    string seletedString = FieldType.SelectedItem.ToString();
+                    string selectedString = FieldType.SelectedItem.ToString();
                     BradaVio.MobileClasses.EntryLog dayLogEntry = new BradaVio.MobileClasses.EntryLog()
                     {
                         ID = this.pEntry.ID, //Not going to change it
                         mainType = pEntry.mainType,
-                        subType = seletedString,
-                        parentjobname = seletedString == "Sick" || seletedString == "Vacation" || seletedString == "STAT" || seletedString == "Unbillable" ? "" : pEntry.parentjobname,
-                        parentjobid = seletedString == "Sick" || seletedString == "Vacation" || seletedString == "STAT" || seletedString == "Unbillable" ? "-1" : pEntry.parentjobid,
+                        subType = selectedString,
+                        parentjobname = selectedString == "Sick" || selectedString == "Vacation" || selectedString == "STAT" || selectedString == "Unbillable" ? "" : pEntry.parentjobname,
+                        parentjobid = selectedString == "Sick" || selectedString == "Vacation" || selectedString == "STAT" || selectedString == "Unbillable" ? "-1" : pEntry.parentjobid,
                         Date = dpStartDate.Date,
                         StartTime = new DateTime(dpStartDate.Date.Year, dpStartDate.Date.Month, dpStartDate.Date.Day, tpStartTime.Time.Hours, tpStartTime.Time.Minutes, tpStartTime.Time.Seconds),
                         EndTime = new DateTime(dpStopDate.Date.Year, dpStopDate.Date.Month, dpStopDate.Date.Day, tpStopTime.Time.Hours, tpStopTime.Time.Minutes, tpStopTime.Time.Seconds),

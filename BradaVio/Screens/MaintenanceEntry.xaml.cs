@@ -29,10 +29,10 @@ namespace BradaVio.Screens
         }
 
         /// <summary>
-        /// Mode 0 creates a new entry and mode 1 edits tragetEntry, which must then be non-null;
+        /// Mode 0 creates a new entry and mode 1 edits targetEntry, which must then be non-null;
         /// any other mode opens the form but Save changes nothing.
         /// </summary>
-        public MaintenanceEntry(ref Day day, int Mode, Entry tragetEntry = null) : this()
+        public MaintenanceEntry(ref Day day, int Mode, Entry targetEntry = null) : this()
         {
             try
             {
@@ -42,7 +42,7 @@ namespace BradaVio.Screens
                 dpStartDate.Date = dpEndDate.Date = _day.Date;
                 eMode = Mode;
                 Title = eMode == 0 ? "New Maintenance Activity" : "Editing Existing Task";
-                pEntry = tragetEntry;
+                pEntry = targetEntry;
                 if (eMode == 1)
                 {
                     FillEntryDataInFields();

@@ -26,7 +26,7 @@ namespace BradaVio.Screens
             dsa = (DataSrcApp)Xamarin.Forms.Application.Current.Properties["DataSource"];
         }
 
-        public OfficeEntry(ref Day day, int Mode, Entry tragetEntry = null) : this()
+        public OfficeEntry(ref Day day, int Mode, Entry targetEntry = null) : this()
         {
             try
             {
@@ -35,7 +35,7 @@ namespace BradaVio.Screens
                 dpStartDate.Date = dpEndDate.Date = _day.Date;
                 eMode = Mode;
                 Title = eMode == 0 ? "New Office Activity" : "Editing Existing Task";
-                pEntry = tragetEntry;
+                pEntry = targetEntry;
                 // Mode 1 edits the given entry, which must not be null; mode 0 creates a new one.
                 if (eMode == 1)
                 {

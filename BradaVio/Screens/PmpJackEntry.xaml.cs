@@ -27,11 +27,11 @@ namespace BradaVio.Screens
         }
 
         /// <summary>
-        /// Mode 0 creates a new entry and Mode 1 edits tragetEntry, which must not be null in Mode
+        /// Mode 0 creates a new entry and Mode 1 edits targetEntry, which must not be null in Mode
         /// 1. Any failure here is only reported to App Center, so the page can still open with
         /// fields left empty.
         /// </summary>
-        public PmpJackEntry(ref Day day, int Mode, Entry tragetEntry = null) : this()
+        public PmpJackEntry(ref Day day, int Mode, Entry targetEntry = null) : this()
         {
             try
             {
@@ -43,7 +43,7 @@ namespace BradaVio.Screens
                 eMode = Mode;
                 Title = (eMode == 0 ? "New Pump Jack Activity" : "Editing Existing Activity");
                 pJobNumber.ItemsSource = jobs.Select(x => x.Name).ToList();
-                pEntry = tragetEntry;
+                pEntry = targetEntry;
                 if (eMode == 1)
                 {
                     pJobNumber.IsEnabled = false;
@@ -282,14 +282,14 @@ namespace BradaVio.Screens
                     return;
                 }
                 string fieldType = FieldType.SelectedItem.ToString();
-                EntryLog NewEntry;
+                EntryLog entryLog;
                 switch (eMode)
                 {
                     case 0:
                         // The new ID joins user, type, start date and time, and stop date and
                         // time. Hours, minutes and seconds take two digits each, so 1:15:0 gives
                         // "011500" and 11:5:0 gives "110500".
-                        NewEntry = new EntryLog
+                        entryLog = new EntryLog
                         {
                             ID = string.Format("{0}-Pump Jack-{1}-{2}{3:00}{4:00}{5:00}{6}{7:00}{8:00}{9:00}", Application.Current.Properties["userid"].ToString(), fieldType, dpStartDate.Date.ToString("yyyyMMdd"), tpStartTime.Time.Hours,
                             tpStartTime.Time.Minutes, tpStartTime.Time.Seconds, dpStopDate.Date.ToString("yyyyMMdd"), tpStopTime.Time.Hours, tpStopTime.Time.Minutes, tpStopTime.Time.Seconds),
@@ -313,12 +313,12 @@ namespace BradaVio.Screens
                         };
                         // The entry is its own parent. The same data is mapped onto an Entry, and
                         // both the Entry and the log record are written in one call.
-                        NewEntry.ParentEntryId = NewEntry.ID;
+                        entryLog.ParentEntryId = entryLog.ID;
                         pEntry = new Entry();
-                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, NewEntry);
+                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, entryLog);
                         // A false result is treated as overlapping with another entry; nothing is
                         // added to the day and the page stays open.
-                        if (!dsa.UpdateEntries(new List<Entry> { pEntry, NewEntry }))
+                        if (!dsa.UpdateEntries(new List<Entry> { pEntry, entryLog }))
                         {
                             await DisplayAlert("Error", "Possible overlapping with previous entries, please adjust the start and end times", "Ok");
                             return;
@@ -328,7 +328,7 @@ namespace BradaVio.Screens
                     case 1:
                         // On edit, the job name and id are kept from the stored entry because the
                         // job picker is disabled. UpdateStatus 2 marks an edit.
-                        NewEntry = new EntryLog
+                        entryLog = new EntryLog
                         {
                             ID = pEntry.ID,
                             mainType = pEntry.mainType,
@@ -349,14 +349,14 @@ namespace BradaVio.Screens
                             UpdateStatus = 2,
                             SyncStatus = (pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus)
                         };
-                        NewEntry.ParentEntryId = NewEntry.ID;
+                        entryLog.ParentEntryId = entryLog.ID;
                         // A fresh copy is stored, so a refused edit leaves pEntry as it was.
-                        if (!dsa.UpdateEntries(new List<Entry> { Mapper.Map(new Entry(), NewEntry), NewEntry }))
+                        if (!dsa.UpdateEntries(new List<Entry> { Mapper.Map(new Entry(), entryLog), entryLog }))
                         {
                             await DisplayAlert("Error", "Possible overlapping with previous entries, please adjust the start and end times", "Ok");
                             return;
                         }
-                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, NewEntry);
+                        pEntry = Mapper.Map<Entry, EntryLog>(pEntry, entryLog);
                         break;
                 }
                 // The day's entries are rebuilt as a new collection sorted by start time, so
@@ -439,7 +439,7 @@ namespace BradaVio.Screens
                 }
 
                 string fieldType = FieldType.SelectedItem.ToString();
-                EntryLog NewEntry = new EntryLog
+                EntryLog entryLog = new EntryLog
                 {
                     ID = pEntry.ID,
                     mainType = pEntry.mainType,
@@ -461,10 +461,10 @@ namespace BradaVio.Screens
                     deleted = true,
                     SyncStatus = pEntry.SyncStatus == 0 ? 2 : pEntry.SyncStatus
                 };
-                NewEntry.ParentEntryId = NewEntry.ID;
-                pEntry = Mapper.Map<Entry, EntryLog>(pEntry, NewEntry);
+                entryLog.ParentEntryId = entryLog.ID;
+                pEntry = Mapper.Map<Entry, EntryLog>(pEntry, entryLog);
                 // A refused update keeps the page open.
-                if (!dsa.UpdateEntries(new List<Entry> { pEntry, NewEntry }))
+                if (!dsa.UpdateEntries(new List<Entry> { pEntry, entryLog }))
                 {
                     await DisplayAlert("Error", "The entry could not be deleted", "Ok");
                     return;

@@ -27,11 +27,11 @@ namespace BradaVio.Screens
             dsa = (DataSrcApp)Application.Current.Properties["DataSource"];
         }
         /// <summary>
-        /// eMode 0 creates a new entry and 1 edits or deletes tragetEntry, which must be non-null
+        /// eMode 0 creates a new entry and 1 edits or deletes targetEntry, which must be non-null
         /// in mode 1. Any other mode opens the page but Save changes nothing before re-sorting and
         /// syncing.
         /// </summary>
-        public ShopEntry(ref DorsaRen.Day day, int Mode, DorsaRen.Entry tragetEntry = null) : this()
+        public ShopEntry(ref DorsaRen.Day day, int Mode, DorsaRen.Entry targetEntry = null) : this()
         {
             try
             {
@@ -41,7 +41,7 @@ namespace BradaVio.Screens
                 dpStartDate.Date = dpEndDate.Date = _day.Date;
                 eMode = Mode;
                 Title = eMode == 0 ? "New Shop Activity" : "Editing Existing Task";
-                pEntry = tragetEntry;
+                pEntry = targetEntry;
                 // Filling the fields changes the time pickers, which fires AdjustDate, so the end
                 // date is recomputed after it is loaded.
                 if (eMode == 1)
